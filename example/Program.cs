@@ -34,7 +34,6 @@ public static class Host
         Scene("Stage2Scene", Stage2);
         SceneManager.LoadScene("MenuScene");
         Frame();
-        Frame();
     }
 
     public static void Do(string line)
@@ -81,6 +80,8 @@ public static class Host
     static void Frame()
     {
         Engine.Frame();
+        // A scene that has just loaded gets its first frame before the next input, so its scripts have started.
+        if (loaded) Engine.Frame();
         Mouse.current.delta.x.value = 0f;
         var now = Engine.objects.Where(o => o.activeInHierarchy && (o.GetComponent<Renderer>() != null || o.GetComponent<Text>() != null))
             .ToDictionary(o => o, o => (o.GetComponent<Renderer>() != null, o.GetComponent<Text>()?.text ?? ""));
@@ -166,7 +167,7 @@ public static class Host
         stage.youDied = youDied;
         stage.returnMenuText = Label("Return", youDied);
         youDied.SetActive(false);
-        Enemy("Zombie 1", 1, -6f, 32f, explosion);
+        Enemy("Zombie 1", 1, -10f, 36f, explosion);
         Enemy("Zombie 2", 2, 6f, 32f, explosion);
         Box("Wall", new Vector3(0f, 2f, -6f), new Vector3(10f, 4f, 1f), "Walls");
         Enemy("Zombie 3", 3, 0f, -20f, explosion);
