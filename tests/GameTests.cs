@@ -276,6 +276,11 @@ public class GameTests
         Play("turn 360");
         Assert.Contains("Tutorial: Real enemies will chase you when you're in sight.", output.ToString());
         Assert.Equal(new Vector3(46f, 2.5f, 0f), At("Tutorial Cube"));
+
+        Aim("Goal");
+        Play("run on", "move 0 1");
+        Until(() => Find("Menu") != null, 900);
+        Assert.Matches(@"Multiplier: 2x\nFinal Score: (\d+)\n(.|\n)*\[MenuScene\]\nTutorial best: \1\n", output.ToString());
     }
 
     [Fact]
