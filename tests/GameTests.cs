@@ -124,22 +124,37 @@ public class GameTests
         Assert.Contains("Tutorial: If you hit the ball at the top of its arc", output.ToString());
     }
 
+    // Targets what the player faces, tosses and serves at it.
+    void Serve() => Play("swing", "toss", "wait 12", "swing");
+
+    // Serves at the tutorial's enemy with a paddle, until it hits the ball back.
+    void ServeUntilReturned()
+    {
+        Serve();
+        Until(() => Find("Zombie 6").GetComponent<EnemyScript>().enemyType == 0, 300);
+    }
+
+    void SwingBackWhenClose()
+    {
+        Until(() => BallToPlayer() < 4f, 300);
+        Play("swing");
+        Until(() => Gone("Zombie 6"), 300);
+    }
+
     // The tutorial's gate is opened by hand here, so that the enemy with a paddle can come out.
     void ServeAtTheEnemyWithAPaddle()
     {
         Play("click tutorial");
         Find("Gate").SetActive(false);
-        Play("turn 360", "swing", "toss", "wait 12", "swing");
-        Until(() => Find("Zombie 6").GetComponent<EnemyScript>().enemyType == 0, 300);
+        Play("turn 360");
+        ServeUntilReturned();
     }
 
     [Fact]
     public void AReturnedBallSwungAtCloseGoesBackAndKillsTheEnemy()
     {
         ServeAtTheEnemyWithAPaddle();
-        Until(() => BallToPlayer() < 4f, 300);
-        Play("swing");
-        Until(() => Gone("Zombie 6"), 300);
+        SwingBackWhenClose();
         Assert.Contains("- Zombie 6", output.ToString());
     }
 
@@ -210,7 +225,7 @@ public class GameTests
         Play("click stage2");
         Play(Keys);
         Aim("Zombie 2");
-        Play("swing", "toss", "wait 12", "swing");
+        Serve();
         Until(() => Gone("Zombie 2"), 120);
         Aim("Goal");
         var end = Play("run on", "move 0 1", "wait 150");
@@ -239,7 +254,8 @@ public class GameTests
         Messenger.AddListener<int>("score_change", p => points += p);
         Play("click stage2", "turn 360", "move -1 0", "wait 110", "move 0 0");
         Aim("Zombie 3");
-        Play("swing", "toss", "wait 12", "swing", "wait 5");
+        Serve();
+        Play("wait 5");
         float multiplier = Find("Ball(Clone)").GetComponent<BallScript>().velocityMultiplier;
         Until(() => Find("Explosion(Clone)") != null, 120);
         Assert.True(Vector3.Distance(At("Zombie 3"), At("Zombie 4")) <= 8f);
@@ -255,7 +271,7 @@ public class GameTests
         for (int i = 1; i <= 5; i++)
         {
             Aim("Zombie " + i);
-            Play("swing", "toss", "wait 12", "swing");
+            Serve();
             Until(() => Gone("Zombie " + i), 120);
         }
         Assert.Contains("Tutorial: Good work! I've opened up the path behind you.", output.ToString());
@@ -266,11 +282,8 @@ public class GameTests
         Assert.Contains("Tutorial: Enemies with paddles will hit the ball back at you.", output.ToString());
         Assert.Equal(new Vector3(20f, 2.5f, 3f), At("Tutorial Cube"));
 
-        Play("swing", "toss", "wait 12", "swing");
-        Until(() => Find("Zombie 6").GetComponent<EnemyScript>().enemyType == 0, 300);
-        Until(() => BallToPlayer() < 4f, 300);
-        Play("swing");
-        Until(() => Gone("Zombie 6"), 300);
+        ServeUntilReturned();
+        SwingBackWhenClose();
         Assert.Contains("Tutorial: Nice shot!", output.ToString());
         Aim("Tutorial Cube");
         Play("turn 360");
