@@ -41,8 +41,8 @@ public class PlayerScript : MonoBehaviour
     private void OnGUI(){
         int reticuleSize = 30;
         // Uses integer halves: with a 30 pixel reticule on a 1920×1080 view, the label starts at
-        // 953, 525.
-        float xPosition = Camera.main.pixelWidth / 2 - reticuleSize / 4;
+        // 945, 525.
+        float xPosition = Camera.main.pixelWidth / 2 - reticuleSize / 2;
         float yPosition = Camera.main.pixelHeight / 2 - reticuleSize / 2;
         GUI.Label(new Rect(xPosition, yPosition, reticuleSize, reticuleSize), reticule);
     }

@@ -68,7 +68,7 @@ public class GameTests
         Play("run on", "wait 59", "move 0 0", "turn 60");
         Assert.Equal(-15f, At("Player").x, 2);
         Assert.Equal(300f, Find("Player").transform.localEulerAngles.y, 2);
-        Assert.Contains("reticule at (953, 525)", Play("show"));
+        Assert.Contains("reticule at (945, 525)", Play("show"));
     }
 
     [Fact]
