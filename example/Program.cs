@@ -83,8 +83,10 @@ public static class Host
         // A scene that has just loaded gets its first frame before the next input, so its scripts have started.
         if (loaded) Engine.Frame();
         Mouse.current.delta.x.value = 0f;
-        var now = Engine.objects.Where(o => o.activeInHierarchy && (o.GetComponent<Renderer>() != null || o.GetComponent<Text>() != null))
-            .ToDictionary(o => o, o => (o.GetComponent<Renderer>() != null, o.GetComponent<Text>()?.text ?? ""));
+        var now = Engine.objects.Where(o => o.activeInHierarchy)
+            .Select(o => (o, drawn: o.GetComponent<Renderer>() != null, label: o.GetComponent<Text>()))
+            .Where(s => s.drawn || s.label != null)
+            .ToDictionary(s => s.o, s => (s.drawn, s.label?.text ?? ""));
         foreach (var (o, (drawn, text)) in now)
         {
             bool isNew = !shown.ContainsKey(o);
