@@ -67,21 +67,21 @@ public class Stage2Script : MonoBehaviour
     private void OnCollisionEnter(Collision collision){
         if(collision.gameObject.tag == "Player"){
             PlayerPrefs.SetInt("Stage2_Completed", 1);
-            float finalScore = 0f; 
+            float multiplier = 0f; 
             // The first threshold the time exceeds picks the multiplier: 75 s skips 90 and matches
             // 70, giving 1.2, while 95 s gives 1.
             for(int i = 0; i < 3; i++){
                 if(timeInLevel > goalTimes[i]){
-                    finalScore = multipliers[i];
+                    multiplier = multipliers[i];
                     break;
                 }
             }
             // A time of 50 s or less matches no threshold, so the top multiplier of 2 applies.
-            if(finalScore == 0f){
-                finalScore = multipliers[3];
+            if(multiplier == 0f){
+                multiplier = multipliers[3];
             }
             
-            Messenger.Broadcast("score_multiply", finalScore);
+            Messenger.Broadcast("score_multiply", multiplier);
             FindObjectOfType<ScoringScript>().onGameEnd();
         }
     }
