@@ -30,7 +30,7 @@ public class EnemyScript : MonoBehaviour
         _paddleScript = FindAnyObjectByType<PaddleScript>();
         _player = GameObject.FindGameObjectWithTag("Player");
         _cam = FindObjectOfType<Camera>();
-        _enemyRenderer = gameObject.GetComponent<Renderer>(); 
+        _enemyRenderer = GetComponent<Renderer>(); 
     }
 
     private void Update() {
@@ -125,9 +125,7 @@ public class EnemyScript : MonoBehaviour
     }
 
     private GameObject spawnExplosion(Vector3 position){
-        GameObject explosion = Instantiate(_explosionPrefab, position, Quaternion.identity);
-        
-        return explosion;
+        return Instantiate(_explosionPrefab, position, Quaternion.identity);
     }
 
     private IEnumerator despawnExplosion(GameObject explosion, GameObject ball){

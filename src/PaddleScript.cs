@@ -49,7 +49,7 @@ public class PaddleScript : MonoBehaviour
                 // The paddle goes to x 0.6, z 1, at the height the ball is predicted to have 1/12
                 // s from now.
                 Vector3 target = new Vector3(0.6f, 
-                    yPositionToHit(ball.transform.position.y, timeUntilThere/12, ball.gameObject.GetComponent<Rigidbody>().velocity.y), 
+                    yPositionToHit(ball.transform.position.y, timeUntilThere/12, ball.GetComponent<Rigidbody>().velocity.y), 
                     timeUntilThere);
                 transform.localPosition = new Vector3(target.x, target.y, 0f); 
 
@@ -66,7 +66,7 @@ public class PaddleScript : MonoBehaviour
                 // multiplier once; for example, a target height of 0.886 gives 1.386.
                 _bs.velocityMultiplier = target.y + 0.5f; // powerful hits through snapping the wrist at the end
             
-                ball.GetComponent<BallScript>().serveHit(transform.position);
+                _bs.serveHit(transform.position);
 
                 yield return new WaitForSeconds(timeUntilThere);
                 transform.localPosition = new Vector3(0.6f, 0f, 0f);
@@ -74,7 +74,7 @@ public class PaddleScript : MonoBehaviour
             } else{ // if it's been hit, return hit
                 // Passes the paddle's world position; BallScript ignores the hit until the ball is
                 // returnable, while the broadcast still sets its stop flag.
-                ball.GetComponent<BallScript>().playerHit(transform.position);
+                _bs.playerHit(transform.position);
                 Messenger.Broadcast("return_hit");
             }
 
@@ -95,7 +95,7 @@ public class PaddleScript : MonoBehaviour
                     enemy.GetComponent<Renderer>().material.color = Color.green;
                 }
                 GameObject targetedEnemy = hit.collider.gameObject;
-                (targetedEnemy.GetComponent<Renderer>()).material.color = Color.red;
+                targetedEnemy.GetComponent<Renderer>().material.color = Color.red;
                 targetEnemy = targetedEnemy;
 
                 Messenger.Broadcast("target", 1);

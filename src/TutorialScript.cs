@@ -26,7 +26,7 @@ public class TutorialScript : MonoBehaviour
 
 
     private void Start() {
-        _tutorialRenderer = _tutorialCube.gameObject.GetComponent<Renderer>();
+        _tutorialRenderer = _tutorialCube.GetComponent<Renderer>();
         _cam = FindObjectOfType<Camera>();
         timeInLevel = 0.0f;
         Cursor.visible = false;
@@ -128,7 +128,7 @@ public class TutorialScript : MonoBehaviour
                 }
             }
             if (multiplier == 0) {multiplier = multipliers[3];}
-            Messenger.Broadcast<float>(GameEvent.SCORE_MULTIPLY, multiplier);
+            Messenger.Broadcast(GameEvent.SCORE_MULTIPLY, multiplier);
             FindObjectOfType<ScoringScript>().onGameEnd();
         }
     }
