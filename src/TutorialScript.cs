@@ -108,10 +108,10 @@ public class TutorialScript : MonoBehaviour
     }
 
     private bool isVisible() {
-        Vector3 _pos = _cam.WorldToScreenPoint(_tutorialCube.transform.position);
+        Vector3 objectPos = _cam.WorldToScreenPoint(_tutorialCube.transform.position);
         // Both the screen-bounds check and renderer visibility are needed; the renderer alone can
         // report visible for other cameras.
-        return _pos.x > 0 && _pos.x < Screen.width && _pos.y > 0 && _pos.y < Screen.height && _tutorialRenderer.isVisible;
+        return objectPos.x > 0 && objectPos.x < Screen.width && objectPos.y > 0 && objectPos.y < Screen.height && _tutorialRenderer.isVisible;
     }
 
     private void OnCollisionEnter(Collision collision) {
