@@ -109,9 +109,9 @@ public static class Host
             Console.WriteLine($"player at {player.transform.position} facing {player.transform.localEulerAngles.y:0}°, pitch {(int)MathF.Round(pitch > 180f ? pitch - 360f : pitch)}°");
         }
         foreach (var (rect, image) in GUI.labels) Console.WriteLine($"{image.name} at ({rect.x}, {rect.y})");
-        foreach (var o in Engine.objects.Where(o => o.activeInHierarchy && o.GetComponent<Renderer>() != null))
+        foreach (var renderer in Engine.objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Renderer>()).Where(r => r != null))
         {
-            var renderer = o.GetComponent<Renderer>();
+            var o = renderer.gameObject;
             var c = renderer.material.color;
             string color = c.r == 1f && c.g == 0f ? " (red)" : c.r == 0f && c.g == 1f ? " (green)" : "";
             var p = cam != null ? cam.WorldToScreenPoint(o.transform.position) : Vector3.zero;
